@@ -1,0 +1,62 @@
+using MySql.Data.MySqlClient;
+using System.Collections.Generic;
+using System.Data;
+using TinyServer.DataBase;
+using TinyServer.TCPServer.RequestHandler.Organization.PO;
+using TinyServer.Util;
+
+namespace TinyServer.TCPServer.RequestHandler.Organization
+{
+    static class OrganizationDao
+    {
+        /// <summary>
+        /// 查询所有部门机构信息
+        /// </summary>
+        /// <returns></returns>
+        public static List<OrganizationInfo> GetAllOrganizations()
+        {
+            // The connection is returned to the pool after the query even when the query fails,
+            // because the catch swallows the exception.
+            MySqlConnection __mySqlConn = DBCPool.GetInstance().GetConnection();
+            DataSet __dataSet = new DataSet();
+            string strsql = "SELECT * FROM tbl_dept;";
+            try
+            {
+                using (MySqlCommand mySqlCmd = new MySqlCommand(strsql, __mySqlConn))
+                using (MySqlDataAdapter myData = new MySqlDataAdapter(mySqlCmd))
+                {
+                    // If Fill fails, the DataSet has no tables and Tables[0] below throws to the
+                    // caller.
+                    myData.Fill(__dataSet);
+                }
+            }
+            catch
+            {
+
+            }
+            DBCPool.GetInstance().ReleaseConnection(__mySqlConn);
+
+            List<OrganizationInfo> policies = new List<OrganizationInfo>();
+            foreach (DataRow row in __dataSet.Tables[0].Rows)
+            {
+                try
+                {               
+                    // Rows whose columns cannot be read are skipped individually.
+                    // DBHelper.GetString is applied to parent, which may be empty for a root
+                    // department.
+                    OrganizationInfo info = new OrganizationInfo()
+                    {
+                        id = DBHelper.GetString(row["id"])
+                       , parent = DBHelper.GetString(row["parent"])
+                       , name = DBHelper.GetString(row["dept_name"])
+                    };
+                    policies.Add(info);
+                }
+                catch
+                {
+                }
+            }
+            return policies;
+        }
+    }
+}
