@@ -3,14 +3,11 @@ using System.Linq;
 using System.Text;
 using System.Net.Sockets;
 using System.Collections;
-using TinyServer.ClientUpgrade;
-using TinyServer.Config;
 using TinyServer.DataBase;
 using MySql.Data.MySqlClient;
 using System.Data;
 using TinyServer.Bean;
 using TinyServer.Util;
-using TinyServer.AdminService;
 namespace TinyServer.Service
 {
     class BasicStatService

@@ -17,6 +17,10 @@ namespace TinyServer.PO.DLP
     /// </summary>
     internal class ApprovalLink
     {
+        public const int LINK_TYPE_SINGLE = 0;  //every vote must pass
+        public const int LINK_TYPE_MULTI = 1;   //person votes must pass
+        public const int LINK_STATE_PASS = 1;   //a step or vote: 0 rejected, 1 passed, 2 pending
+
         public int index;   //所在节点index
         public string name;
         public int type;    //0 个人，1 部门，2 领导

@@ -7,6 +7,7 @@ namespace TinyServer.TCPServer.RequestHandler.Web
     using System.Text;
     using System.Xml;
     using TinyServer;
+    using TinyServer.Service;
     using TinyServer.Service.Others;
 
     internal static class WebHandler

@@ -8,7 +8,6 @@ using TinyServer.Util;
 using TinyServer.Dao;
 using TinyServer.PO;
 using TinyServer.Model;
-using TinyServer.Service.ClientRequest;
 using TinyServer.Service.Others;
 using TinyServer.TCPServer.RequestHandler.DLP.PO;
 
@@ -145,7 +144,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
                         type = int.Parse(((XmlElement)node).GetAttribute("type")),
                         person = int.Parse(((XmlElement)node).GetAttribute("person")),
                         result = StringHelper.StringToInt(((XmlElement)node).GetAttribute("result"), 2),
-                        processor = ((XmlElement)node).GetAttribute("processor").Split(';').ToList()
+                        processor = ((XmlElement)node).GetAttribute("processor").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList()
                     };
 
                     foreach (XmlNode result in node.ChildNodes)
@@ -268,7 +267,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
                     {
                         foreach (string processor in link.processor)
                         {
-                            AdminHelper.UpdateAdminMark(processor, AdminMark.NOTIFY_APPROVAL);
+                            AdminHelper.UpdateAdminMark(processor, AdminMask.BIT_DEAPP);
                         }
                         return;
                     }

@@ -1,7 +1,5 @@
 using TinyServer.Common;
 using TinyServer.PO.DLP;
-using TinyServer.PO.DLP.PO;
-using TinyServer.TCPServer.RequestHandler.DLP.Utils;
 using System.Collections.Generic;
 
 namespace TinyServer.TCPServer.RequestHandler.DLP.PO
@@ -34,6 +32,10 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.PO
     /// </summary>
     class DeApp
     {
+        //the finished states; 2 is in progress
+        public const int STATE_NOT_APPROVAL = 0;
+        public const int STATE_WAIT_APPROVAL = 1;
+
         public string uid;
         public string guid;
         public string reason;

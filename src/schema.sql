@@ -1,0 +1,34 @@
+-- TinyServer tables (MariaDB). Loaded by run.sh; every statement can run again.
+CREATE TABLE IF NOT EXISTS tbl_admin (id VARCHAR(40) PRIMARY KEY, name VARCHAR(64), super_admin INT NOT NULL DEFAULT 0, mark INT NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS tbl_client_session (uid VARCHAR(40) PRIMARY KEY, wid VARCHAR(40), mark INT NOT NULL DEFAULT 0, status INT NOT NULL DEFAULT 0, activity_time DATETIME, ip VARCHAR(64));
+CREATE TABLE IF NOT EXISTS tbl_computer (uid VARCHAR(40) PRIMARY KEY, ip VARCHAR(64), cpu_model VARCHAR(128), os_name VARCHAR(128), user_name VARCHAR(128), dept VARCHAR(40), memory_size VARCHAR(32), pc_name VARCHAR(128), version VARCHAR(32), mark INT NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS tbl_dept (id VARCHAR(40) PRIMARY KEY, parent VARCHAR(40), dept_name VARCHAR(128));
+CREATE TABLE IF NOT EXISTS tbl_policy (uid VARCHAR(40), policy_id INT, additional TEXT, update_date DATETIME);
+CREATE TABLE IF NOT EXISTS tbl_webbanlist (uid VARCHAR(40), classname TEXT, keywords TEXT, livetime VARCHAR(32), blackorwhite VARCHAR(8));
+CREATE TABLE IF NOT EXISTS tbl_appban (uid VARCHAR(40), appban TEXT, livetime VARCHAR(32));
+CREATE TABLE IF NOT EXISTS tbl_gpolicy (uid VARCHAR(40), gpolicy TEXT);
+CREATE TABLE IF NOT EXISTS tbl_devcon (uid VARCHAR(40), policyxml TEXT);
+CREATE TABLE IF NOT EXISTS tbl_roudisk (uid VARCHAR(40), access1 VARCHAR(64), access2 VARCHAR(64), access3 VARCHAR(64), ro_ids TEXT, type INT);
+CREATE TABLE IF NOT EXISTS tbl_regudisk (id VARCHAR(64) PRIMARY KEY, friname VARCHAR(128), lastuse_date DATETIME, reg_date DATETIME, remark TEXT);
+CREATE TABLE IF NOT EXISTS tbl_system_powerlog (uid VARCHAR(40), id INT, time VARCHAR(32), additional TEXT);
+CREATE TABLE IF NOT EXISTS tbl_app_log (uid VARCHAR(40), sha256 VARCHAR(64), file TEXT, time VARCHAR(32), pid INT, start_time VARCHAR(32), exit_time VARCHAR(32));
+CREATE TABLE IF NOT EXISTS tbl_alert (uid VARCHAR(40), state INT NOT NULL DEFAULT 0);
+CREATE TABLE IF NOT EXISTS tbl_webrecord (uid VARCHAR(40), domain VARCHAR(255), date DATETIME);
+CREATE TABLE IF NOT EXISTS tbl_mail (uid VARCHAR(40), date DATETIME);
+CREATE TABLE IF NOT EXISTS tbl_leaktrack (uid VARCHAR(40), date DATETIME, `rank` INT);
+CREATE TABLE IF NOT EXISTS tbl_des_deapp (guid VARCHAR(40) PRIMARY KEY, uid VARCHAR(40), reason TEXT, time DATETIME, count INT NOT NULL DEFAULT 0, state INT NOT NULL DEFAULT 2, process TEXT);
+CREATE TABLE IF NOT EXISTS tbl_des_basicpara (guid VARCHAR(40) PRIMARY KEY, time DATETIME, para TEXT, valid INT NOT NULL DEFAULT 1);
+CREATE TABLE IF NOT EXISTS tbl_des_approvalprocess (guid VARCHAR(40) PRIMARY KEY, name VARCHAR(128), process TEXT);
+-- Only emptied when a terminal's data is deleted.
+CREATE TABLE IF NOT EXISTS tbl_fileoper (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_capturerecord (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_imrecord (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_print (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_screcord (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_clipboard (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_usblog (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_record_im (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_record_imsession (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_stat_basic (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_stat_software (uid VARCHAR(40));
+CREATE TABLE IF NOT EXISTS tbl_stat_traffic (uid VARCHAR(40));
