@@ -10,27 +10,27 @@ namespace TinyServer.TCPServer.RequestHandler.OS
     {
         public static DataSet GetAppBanList(string uid)
         {
-            return Query("SELECT * FROM tbl_appban WHERE uid=@uid;", "@uid", uid);
+            return MySQLHelper.Query("SELECT * FROM tbl_appban WHERE uid=@uid;", new MySqlParameter("@uid", uid));
         }
 
         public static DataSet GetGPolicyInfo(string uid)
         {
-            return Query("SELECT * FROM tbl_gpolicy WHERE uid=@uid;", "@uid", uid);
+            return MySQLHelper.Query("SELECT * FROM tbl_gpolicy WHERE uid=@uid;", new MySqlParameter("@uid", uid));
         }
 
         public static DataSet GetDevConInfo(string uid)
         {
-            return Query("SELECT * FROM tbl_devcon WHERE uid=@uid;", "@uid", uid);
+            return MySQLHelper.Query("SELECT * FROM tbl_devcon WHERE uid=@uid;", new MySqlParameter("@uid", uid));
         }
 
         public static DataSet GetROUDInfo(string uid)
         {
-            return Query("SELECT * FROM tbl_roudisk WHERE uid=@uid;", "@uid", uid);
+            return MySQLHelper.Query("SELECT * FROM tbl_roudisk WHERE uid=@uid;", new MySqlParameter("@uid", uid));
         }
 
         public static DataSet GetRegUSBInfo(string id)
         {
-            return Query("SELECT * FROM tbl_regudisk WHERE id=@id;", "@id", id);
+            return MySQLHelper.Query("SELECT * FROM tbl_regudisk WHERE id=@id;", new MySqlParameter("@id", id));
         }
 
         /// <summary>
@@ -90,28 +90,6 @@ namespace TinyServer.TCPServer.RequestHandler.OS
             }
             DBCPool.GetInstance().ReleaseConnection(conn);
             return saved == logs.Count;
-        }
-
-        private static DataSet Query(string sql, string name, string value)
-        {
-            MySqlConnection conn = DBCPool.GetInstance().GetConnection();
-            DataSet set = new DataSet();
-            try
-            {
-                using (MySqlCommand cmd = new MySqlCommand(sql, conn))
-                {
-                    cmd.Parameters.AddWithValue(name, value);
-                    using (MySqlDataAdapter dAdapter = new MySqlDataAdapter(cmd))
-                    {
-                        dAdapter.Fill(set);
-                    }
-                }
-            }
-            catch
-            {
-            }
-            DBCPool.GetInstance().ReleaseConnection(conn);
-            return set;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
         public static List<Policy> GetUserPolicies(string uid)
         {
             List<Policy> policies = new List<Policy>();
-            foreach (DataRow row in Query("SELECT * FROM tbl_policy WHERE uid=@uid;", uid, null).Tables[0].Rows)
+            foreach (DataRow row in MySQLHelper.Query("SELECT * FROM tbl_policy WHERE uid=@uid;", new MySqlParameter("@uid", uid)).Tables[0].Rows)
             {
                 policies.Add(new Policy
                 {
@@ -27,30 +27,7 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
 
         public static DataSet GetPolicyDetail(string uid, string id)
         {
-            return Query("SELECT additional, update_date FROM tbl_policy WHERE uid=@uid AND policy_id=@id;", uid, id);
-        }
-
-        private static DataSet Query(string sql, string uid, string id)
-        {
-            MySqlConnection conn = DBCPool.GetInstance().GetConnection();
-            DataSet set = new DataSet();
-            try
-            {
-                using (MySqlCommand cmd = new MySqlCommand(sql, conn))
-                {
-                    cmd.Parameters.AddWithValue("@uid", uid);
-                    cmd.Parameters.AddWithValue("@id", id);
-                    using (MySqlDataAdapter dAdapter = new MySqlDataAdapter(cmd))
-                    {
-                        dAdapter.Fill(set);
-                    }
-                }
-            }
-            catch
-            {
-            }
-            DBCPool.GetInstance().ReleaseConnection(conn);
-            return set;
+            return MySQLHelper.Query("SELECT additional, update_date FROM tbl_policy WHERE uid=@uid AND policy_id=@id;", new MySqlParameter("@uid", uid), new MySqlParameter("@id", id));
         }
     }
 }

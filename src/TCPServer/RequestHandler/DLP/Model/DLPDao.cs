@@ -93,23 +93,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
 
         private static DataRow QueryRow(string sql, string guid)
         {
-            MySqlConnection conn = DBCPool.GetInstance().GetConnection();
-            DataSet set = new DataSet();
-            try
-            {
-                using (MySqlCommand cmd = new MySqlCommand(sql, conn))
-                {
-                    cmd.Parameters.AddWithValue("@guid", guid);
-                    using (MySqlDataAdapter dAdapter = new MySqlDataAdapter(cmd))
-                    {
-                        dAdapter.Fill(set);
-                    }
-                }
-            }
-            catch
-            {
-            }
-            DBCPool.GetInstance().ReleaseConnection(conn);
+            DataSet set = MySQLHelper.Query(sql, new MySqlParameter("@guid", guid));
             return set.Tables.Count > 0 && set.Tables[0].Rows.Count > 0 ? set.Tables[0].Rows[0] : null;
         }
     }
