@@ -12,10 +12,10 @@ namespace TinyServer.Tests
     public class ServInfoNetTests
     {
         [Fact]
-        public void GetAuthInfoSendsTheTerminalsMarkAndFailsForAnUnknownUid()
+        public void GetAuthInfoSendsTheLicenceMarkOfANewTerminalAndFailsForAnUnknownUid()
         {
-            Server.Sql("INSERT INTO tbl_computer(uid, mark) VALUES ('auth1', 7)");
-            Assert.Equal("7", Server.Xml(1, "auth1").Attribute("mark").Value);
+            TerminalDao.InsertComputer(new Terminal { pcMark = 5 }, "auth1");
+            Assert.Equal("0", Server.Xml(1, "auth1").Attribute("mark").Value);
             Assert.NotEqual(0, Server.Request(1, "nobody").error);
         }
 
@@ -108,7 +108,7 @@ namespace TinyServer.Tests
         public void GetOrganizationAndTerminalsJoinsDepartmentsTerminalsAndSessions()
         {
             Server.Sql("INSERT INTO tbl_dept VALUES ('d-root', NULL, 'Head'), ('d-sales', 'd-root', 'Sales')");
-            Server.Sql("INSERT INTO tbl_computer(uid, ip, dept, user_name, mark) VALUES ('org-on', '10.0.0.1', 'd-sales', 'ann', 1), ('org-off', '10.0.0.2', 'd-root', 'bob', 0)");
+            Server.Sql("INSERT INTO tbl_computer(uid, ip, dept, user_name, mark) VALUES ('org-on', '10.0.0.1', 'd-sales', 'ann', 0), ('org-off', '10.0.0.2', 'd-root', 'bob', 0)");
             using (UdpClient udp = new UdpClient(0))
             {
                 Server.HeartBeat(udp, "<HB uid=\"org-on\" system_port=\"81\" user_port=\"82\" connection_type=\"3\"/>");

@@ -108,7 +108,7 @@ namespace TinyServer.TCPServer
                         NetTraffic.GetInstance().AddSendPacketSize(headerSize + (int)data.Length);
                     }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
                 }
             }
