@@ -1,6 +1,7 @@
 namespace TinyServer.TCPServer.RequestHandler.OS
 {
     using MySql.Data.MySqlClient;
+    using System;
     using System.Collections.Generic;
     using System.Data;
     using TinyServer.DataBase;
@@ -33,54 +34,37 @@ namespace TinyServer.TCPServer.RequestHandler.OS
             return MySQLHelper.Query("SELECT * FROM tbl_regudisk WHERE id=@id;", new MySqlParameter("@id", id));
         }
 
-        /// <summary>
-        /// true when every event was stored.
-        /// </summary>
         public static bool SavePowerEvents(List<PowerEvent> powerEvents)
         {
-            int saved = 0;
-            MySqlConnection conn = DBCPool.GetInstance().GetConnection();
-            foreach (PowerEvent powerEvent in powerEvents)
+            return Insert("INSERT INTO tbl_system_powerlog(uid, id, time, additional) VALUES (@uid, @id, @time, @additional);", powerEvents, e => new[]
             {
-                using (MySqlCommand cmd = new MySqlCommand("INSERT INTO tbl_system_powerlog(uid, id, time, additional) VALUES (@uid, @id, @time, @additional);", conn))
-                {
-                    try
-                    {
-                        cmd.Parameters.AddWithValue("@uid", powerEvent.uid);
-                        cmd.Parameters.AddWithValue("@id", powerEvent.id);
-                        cmd.Parameters.AddWithValue("@time", powerEvent.time);
-                        cmd.Parameters.AddWithValue("@additional", powerEvent.additional);
-                        saved += cmd.ExecuteNonQuery();
-                    }
-                    catch
-                    {
-                    }
-                }
-            }
-            DBCPool.GetInstance().ReleaseConnection(conn);
-            return saved == powerEvents.Count;
+                new MySqlParameter("@uid", e.uid), new MySqlParameter("@id", e.id), new MySqlParameter("@time", e.time), new MySqlParameter("@additional", e.additional)
+            });
+        }
+
+        public static bool SaveAPPLogs(List<APPLog> logs)
+        {
+            return Insert("INSERT INTO tbl_app_log(uid, sha256, file, time, pid, start_time, exit_time) VALUES (@uid, @sha256, @file, @time, @pid, @start_time, @exit_time);", logs, l => new[]
+            {
+                new MySqlParameter("@uid", l.uid), new MySqlParameter("@sha256", l.sha256), new MySqlParameter("@file", l.file), new MySqlParameter("@time", l.time),
+                new MySqlParameter("@pid", l.pid), new MySqlParameter("@start_time", l.start_time), new MySqlParameter("@exit_time", l.exit_time)
+            });
         }
 
         /// <summary>
-        /// true when every log was stored.
+        /// Inserts a row for each item; true when every row was stored.
         /// </summary>
-        public static bool SaveAPPLogs(List<APPLog> logs)
+        private static bool Insert<T>(string sql, List<T> items, Func<T, MySqlParameter[]> parameters)
         {
             int saved = 0;
             MySqlConnection conn = DBCPool.GetInstance().GetConnection();
-            foreach (APPLog log in logs)
+            foreach (T item in items)
             {
-                using (MySqlCommand cmd = new MySqlCommand("INSERT INTO tbl_app_log(uid, sha256, file, time, pid, start_time, exit_time) VALUES (@uid, @sha256, @file, @time, @pid, @start_time, @exit_time);", conn))
+                using (MySqlCommand cmd = new MySqlCommand(sql, conn))
                 {
                     try
                     {
-                        cmd.Parameters.AddWithValue("@uid", log.uid);
-                        cmd.Parameters.AddWithValue("@sha256", log.sha256);
-                        cmd.Parameters.AddWithValue("@file", log.file);
-                        cmd.Parameters.AddWithValue("@time", log.time);
-                        cmd.Parameters.AddWithValue("@pid", log.pid);
-                        cmd.Parameters.AddWithValue("@start_time", log.start_time);
-                        cmd.Parameters.AddWithValue("@exit_time", log.exit_time);
+                        cmd.Parameters.AddRange(parameters(item));
                         saved += cmd.ExecuteNonQuery();
                     }
                     catch
@@ -89,7 +73,7 @@ namespace TinyServer.TCPServer.RequestHandler.OS
                 }
             }
             DBCPool.GetInstance().ReleaseConnection(conn);
-            return saved == logs.Count;
+            return saved == items.Count;
         }
     }
 }
