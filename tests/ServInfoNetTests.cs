@@ -34,7 +34,8 @@ namespace TinyServer.Tests
         [Fact]
         public void GetKeySendsTheKeyFileOnlyWhenItIsThere()
         {
-            string path = Util.ServerProfile.TSData + @"\static\config\NSec.nKey";
+            Directory.CreateDirectory(Util.ServerProfile.TSData + "static/config");
+            string path = Util.ServerProfile.TSData + "static/config/NSec.nKey";
             File.Delete(path);
             Assert.NotEqual(0, Server.Request(3).error);
             File.WriteAllText(path, "key");

@@ -12,7 +12,7 @@ namespace TinyServer.TCPServer.RequestHandler.File
         public static ResponseInfo DownloadFileHandle(RequestInfo req)
         {
             ResponseInfo resp = new ResponseInfo();
-            string path = ServerProfile.TSData + req.uri;
+            string path = ServerProfile.TSData + req.uri.Replace('\\', Path.DirectorySeparatorChar);
             if (System.IO.File.Exists(path))
             {
                 resp.stream = new MemoryStream(System.IO.File.ReadAllBytes(path));
