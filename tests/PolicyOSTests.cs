@@ -55,7 +55,7 @@ namespace TinyServer.Tests
         {
             Server.Sql("INSERT INTO tbl_regudisk VALUES ('disk1', 'Stick', '2026-02-03 04:05:06', '2026-01-01 00:00:00', 'sales')");
             XElement disk = Server.Xml(15, "os1", "<request id=\"disk1\"/>");
-            Assert.Equal(("disk1", "2026-02-03 04:05:06", "2026-01-01 00:00:00", "sales"), (disk.Attribute("id").Value, disk.Attribute("lastusedate").Value, disk.Attribute("regdate").Value, disk.Attribute("remark").Value));
+            Assert.Equal(("disk1", "Stick", "2026-02-03 04:05:06", "2026-01-01 00:00:00", "sales"), (disk.Attribute("id").Value, disk.Attribute("friname").Value, disk.Attribute("lastusedate").Value, disk.Attribute("regdate").Value, disk.Attribute("remark").Value));
             Assert.NotEqual(0, Server.Request(15, "os1", "<request id=\"nodisk\"/>").error);
         }
 

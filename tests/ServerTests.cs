@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Net.Sockets;
 using System.Threading;
+using TinyServer.Dao;
 using TinyServer.PO;
 using TinyServer.Service.Others;
 using Xunit;
@@ -79,6 +80,9 @@ namespace TinyServer.Tests
             ClientSession session = ClientSessionPool.GetInstance().GetSession("u1");
             Assert.Equal((15, 20, 0, 80, true), (session.totalSendSize, session.totalRecvSize, session.recvSize, session.servPort, session.bHBEX));
             Assert.Equal(2, Server.Scalar("SELECT mark FROM tbl_client_session WHERE uid='u1'"));
+            session.wid = "w1";
+            SessionDao.UpdateSession(session);
+            Assert.Equal("w1", SessionDao.GetAllSessions().Find(s => s.uid == "u1").wid);
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace TinyServer.Dao
             MySqlConnection conn = DBCPool.GetInstance().GetConnection();
             // ON DUPLICATE KEY turns a repeat uid into an update, so resending the same session is
             // idempotent.
-            using (MySqlCommand cmd = new MySqlCommand("INSERT INTO tbl_client_session(uid, mark, status, activity_time, ip) VALUES (@uid, @mark, @status, @activity, @ip) ON DUPLICATE KEY UPDATE mark = @mark,status=@status,activity_time=@activity,ip=@ip;", conn))
+            using (MySqlCommand cmd = new MySqlCommand("INSERT INTO tbl_client_session(uid, wid, mark, status, activity_time, ip) VALUES (@uid, @wid, @mark, @status, @activity, @ip) ON DUPLICATE KEY UPDATE wid = @wid,mark = @mark,status=@status,activity_time=@activity,ip=@ip;", conn))
             {
                 try
                 {
@@ -40,6 +40,7 @@ namespace TinyServer.Dao
                         try
                         {
                             cmd.Parameters.AddWithValue("@uid", session.uid);
+                            cmd.Parameters.AddWithValue("@wid", session.wid);
                             cmd.Parameters.AddWithValue("@mark", session.GetMark());
                             cmd.Parameters.AddWithValue("@status", session.activeStatus);
                             cmd.Parameters.AddWithValue("@activity", session.updateTime);

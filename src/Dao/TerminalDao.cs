@@ -96,7 +96,14 @@ namespace TinyServer.Dao
             List<string> list = para as List<string>;
             foreach (var i in list)
             {
-                DeleteNISComputerData(i);
+                try
+                {
+                    DeleteNISComputerData(i);
+                }
+                catch (Exception e)
+                {
+                    Logger.Log(LOG_LEVEL.ERROR, "DeletePCDB-3", e.Message);
+                }
             }
         }
         /// <summary>
@@ -181,7 +188,8 @@ namespace TinyServer.Dao
             // IM history is a single {uid}.db file. The other kinds below are per-uid directories
             // removed recursively.
             var tmp = string.Format("{0}\\static\\data\\im\\{1}.db", ServerProfile.TSData, uid);
-            // File and directory errors are not caught here and propagate to the caller or thread.
+            // File and directory errors are not caught here; the thread logs them and goes on with
+            // the next uid.
             if (File.Exists(tmp))
             {
                 File.Delete(tmp);
@@ -241,7 +249,7 @@ namespace TinyServer.Dao
         /// </summary>
         public static Terminal GetTerminal(string uid)
         {
-            // Returns null only when the query finds no row for the uid.
+            // Returns null when the query finds no row for the uid or fails.
             Terminal terminal = new Terminal();
             MySqlConnection DBConn = DataBase.DBCPool.GetInstance().GetConnection();
             try
@@ -269,7 +277,7 @@ namespace TinyServer.Dao
                     terminal.ip = DBHelper.GetString(row["ip"]);
                     terminal.dept = DBHelper.GetString(row["dept"]);
                     // Unlike the list query, mark goes through Convert here, so a NULL mark throws
-                    // and ends mapping at this field.
+                    // and null is returned.
                     terminal.pcMark = Convert.ToInt32(row["mark"]);
 
                     terminal.cpu = DBHelper.GetString(row["cpu_model"]);
@@ -282,6 +290,7 @@ namespace TinyServer.Dao
             }
             catch
             {
+                terminal = null;
             }
             DataBase.DBCPool.GetInstance().ReleaseConnection(DBConn);
             return terminal;
@@ -385,7 +394,7 @@ namespace TinyServer.Dao
                     cmd.Parameters.AddWithValue("@memory_size", pc.memory);
                     cmd.Parameters.AddWithValue("@os_name", pc.osName);
                     cmd.Parameters.AddWithValue("@pc_name", pc.pcName);
-                    cmd.Parameters.AddWithValue("@user_name", pc.pcName);
+                    cmd.Parameters.AddWithValue("@user_name", pc.userName);
                     cmd.Parameters.AddWithValue("@version", pc.version);
                     cmd.Parameters.AddWithValue("@ip", pc.ip);
                     cmd.Parameters.AddWithValue("@mark", pc.pcMark);

@@ -13,11 +13,15 @@ namespace TinyServer.Service
     class BasicStatService
     {
         private static BasicStatService instance;
+        private static readonly object instanceLock = new object();
         public static BasicStatService GetInstance()
         {
-            if (instance == null)
+            lock (instanceLock)
             {
-                instance = new BasicStatService();
+                if (instance == null)
+                {
+                    instance = new BasicStatService();
+                }
             }
             return instance;
         }
@@ -64,9 +68,9 @@ namespace TinyServer.Service
         {
             lock (htStat.SyncRoot)
             {
-                // Swaps in an empty table rather than reloading; later Get calls start every user
-                // at zero.
-                htStat = new Hashtable();
+                // Empties the table rather than reloading; later Get calls start every user at
+                // zero.
+                htStat.Clear();
             }
         }
 
@@ -129,9 +133,12 @@ namespace TinyServer.Service
                     }
                 }
             }
-            catch { }
-            // Reached even when the query fails, since the outer catch swallows the error and
-            // leaves that count at zero.
+            catch (Exception e)
+            {
+                Logger.Log(LOG_LEVEL.ERROR, "WebStat", e.Message);
+            }
+            // Reached even when the query fails, since the outer catch logs the error and leaves
+            // that count at zero.
             myConn.Close();
         }
 
@@ -171,7 +178,10 @@ namespace TinyServer.Service
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.Log(LOG_LEVEL.ERROR, "MailStat", e.Message);
+            }
             myConn.Close();
         }
 
@@ -212,7 +222,10 @@ namespace TinyServer.Service
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.Log(LOG_LEVEL.ERROR, "LeakStat", e.Message);
+            }
             myConn.Close();
         }
     }

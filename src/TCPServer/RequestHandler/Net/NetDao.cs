@@ -1,8 +1,10 @@
 namespace TinyServer.TCPServer.RequestHandler.Net
 {
     using MySql.Data.MySqlClient;
+    using System;
     using System.Data;
     using TinyServer.DataBase;
+    using TinyServer.Util;
 
     internal static class NetDao
     {
@@ -22,8 +24,9 @@ namespace TinyServer.TCPServer.RequestHandler.Net
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                Logger.Log(LOG_LEVEL.ERROR, "GetWebBanList", e.Message);
             }
             DBCPool.GetInstance().ReleaseConnection(conn);
             return set;

@@ -115,7 +115,7 @@ namespace TinyServer.TCPServer.RequestHandler.OS
                 var ret = userInfo.Tables[0].Rows[0];
 
                 string id =  DBHelper.GetString(ret["id"]);
-                DBHelper.GetString(ret["friname"]);
+                string friname = DBHelper.GetString(ret["friname"]);
                 // Dates are formatted as "yyyy-MM-dd HH:mm:ss", for example 2020-03-05 14:07:09.
                 // Convert.ToDateTime throws on DBNull, which ends the request in the catch.
                 string lastuse_date = Convert.ToDateTime(ret["lastuse_date"]).ToString("yyyy-MM-dd HH:mm:ss");
@@ -125,6 +125,7 @@ namespace TinyServer.TCPServer.RequestHandler.OS
                 XmlDocument response = new XmlDocument();
                 var root = response.CreateElement("regedUDiskDto");
                 root.SetAttribute("id", id);
+                root.SetAttribute("friname", friname);
                 root.SetAttribute("lastusedate", lastuse_date);
                 root.SetAttribute("regdate", reg_date);
                 root.SetAttribute("remark", remark);

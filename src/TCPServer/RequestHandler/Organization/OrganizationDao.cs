@@ -1,4 +1,5 @@
 using MySql.Data.MySqlClient;
+using System;
 using System.Collections.Generic;
 using System.Data;
 using TinyServer.DataBase;
@@ -16,7 +17,7 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
         public static List<OrganizationInfo> GetAllOrganizations()
         {
             // The connection is returned to the pool after the query even when the query fails,
-            // because the catch swallows the exception.
+            // because the catch logs the exception.
             MySqlConnection __mySqlConn = DBCPool.GetInstance().GetConnection();
             DataSet __dataSet = new DataSet();
             string strsql = "SELECT * FROM tbl_dept;";
@@ -30,9 +31,9 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
                     myData.Fill(__dataSet);
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                Logger.Log(LOG_LEVEL.ERROR, "GetAllOrganizations", e.Message);
             }
             DBCPool.GetInstance().ReleaseConnection(__mySqlConn);
 

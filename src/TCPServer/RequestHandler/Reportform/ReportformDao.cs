@@ -48,6 +48,7 @@ namespace TinyServer.TCPServer.RequestHandler.Reportform
                         }
                         else
                         {
+                            reader.Dispose();
                             strSQL = "insert into imcount values (@uid, @date, @count);";
                             SQLiteCommand cmd_insert = new SQLiteCommand(strSQL, conn);
                             cmd_insert.Parameters.AddWithValue("@uid", uid);
