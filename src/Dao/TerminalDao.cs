@@ -94,11 +94,11 @@ namespace TinyServer.Dao
         public static void DeleteNISComputerDataThread(object para)
         {
             List<string> list = para as List<string>;
-            foreach (var i in list)
+            foreach (var uid in list)
             {
                 try
                 {
-                    DeleteNISComputerData(i);
+                    DeleteNISComputerData(uid);
                 }
                 catch (Exception e)
                 {

@@ -25,22 +25,22 @@ namespace TinyServer.TCPServer.RequestHandler.Net
             string keywords = DBHelper.GetString(row["keywords"]);
             string livetime = DBHelper.GetString(row["livetime"]);
             string type = DBHelper.GetString(row["blackorwhite"]);
-            XmlDocument req_doc = new XmlDocument();
-            XmlElement root = req_doc.CreateElement("webBanListDto");
-            req_doc.AppendChild(root);
-            XmlElement node_classnames = req_doc.CreateElement("classNames");
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("webBanListDto");
+            doc.AppendChild(root);
+            XmlElement node_classnames = doc.CreateElement("classNames");
             node_classnames.InnerText = classname;
             root.AppendChild(node_classnames);
-            XmlElement node_keywords = req_doc.CreateElement("keywords");
+            XmlElement node_keywords = doc.CreateElement("keywords");
             node_keywords.InnerText = keywords;
             root.AppendChild(node_keywords);
-            XmlElement node_livetime = req_doc.CreateElement("liveTime");
+            XmlElement node_livetime = doc.CreateElement("liveTime");
             node_livetime.InnerText = livetime;
             root.AppendChild(node_livetime);
-            XmlElement node_type = req_doc.CreateElement("type");
+            XmlElement node_type = doc.CreateElement("type");
             node_type.InnerText = type;
             root.AppendChild(node_type);
-            resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(req_doc.InnerXml));
+            resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
             resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
             return resp;
         }
@@ -48,11 +48,11 @@ namespace TinyServer.TCPServer.RequestHandler.Net
         public static ResponseInfo GetTOPNetTraffic(RequestInfo req)
         {
             ResponseInfo resp = new ResponseInfo();
-            List<ClientSession> arrUser = ClientSessionPool.GetInstance().GetSessions().OrderByDescending<ClientSession, int>(s => (s.totalRecvSize + s.totalSendSize)).ToList<ClientSession>();
+            List<ClientSession> sessions = ClientSessionPool.GetInstance().GetSessions().OrderByDescending<ClientSession, int>(s => (s.totalRecvSize + s.totalSendSize)).ToList<ClientSession>();
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("netTrafficDtoes");
             doc.AppendChild(root);
-            foreach (ClientSession session in arrUser)
+            foreach (ClientSession session in sessions)
             {
                 if (session.activeStatus == 1)
                 {
@@ -76,15 +76,15 @@ namespace TinyServer.TCPServer.RequestHandler.Net
             ResponseInfo resp = new ResponseInfo();
             try
             {
-                ClientSession arrUser = ClientSessionPool.GetInstance().GetSession(req.uid);
+                ClientSession session = ClientSessionPool.GetInstance().GetSession(req.uid);
                 XmlDocument doc = new XmlDocument();
                 XmlElement node = doc.CreateElement("netTrafficDto");
-                node.SetAttribute("uid", arrUser.uid);
-                node.SetAttribute("ip", arrUser.ip);
-                node.SetAttribute("down", arrUser.recvSize.ToString());
-                node.SetAttribute("up", arrUser.sendSize.ToString());
-                node.SetAttribute("totalDown", arrUser.totalRecvSize.ToString());
-                node.SetAttribute("totalUp", arrUser.totalSendSize.ToString());
+                node.SetAttribute("uid", session.uid);
+                node.SetAttribute("ip", session.ip);
+                node.SetAttribute("down", session.recvSize.ToString());
+                node.SetAttribute("up", session.sendSize.ToString());
+                node.SetAttribute("totalDown", session.totalRecvSize.ToString());
+                node.SetAttribute("totalUp", session.totalSendSize.ToString());
                 doc.AppendChild(node);
                 resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
                 resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
@@ -132,10 +132,10 @@ namespace TinyServer.TCPServer.RequestHandler.Net
             }
             else
             {
-                XmlElement pushMsg_node2 = doc_resp.CreateElement("PushMsg");
-                doc_resp.AppendChild(pushMsg_node2);
-                pushMsg_node2.SetAttribute("cmd", cmd);
-                pushMsg_node2.SetAttribute("para", para);
+                XmlElement pushMsg_node = doc_resp.CreateElement("PushMsg");
+                doc_resp.AppendChild(pushMsg_node);
+                pushMsg_node.SetAttribute("cmd", cmd);
+                pushMsg_node.SetAttribute("para", para);
             }
             try
             {

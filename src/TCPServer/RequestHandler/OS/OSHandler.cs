@@ -29,11 +29,11 @@ namespace TinyServer.TCPServer.RequestHandler.OS
             var policy = OSDao.GetAppBanList(req.uid).Tables[0].Rows[0];
 
             string policyXml = DBHelper.GetString(policy["appban"]);
-            string count = DBHelper.GetString(policy["livetime"]);
+            string liveTime = DBHelper.GetString(policy["livetime"]);
 
             XmlDocument response = new XmlDocument();
             var root = response.CreateElement("appBanDto");
-            root.SetAttribute("liveTime", count);
+            root.SetAttribute("liveTime", liveTime);
             // The stored policy XML is carried as an attribute value, so XmlDocument escapes its
             // markup when the response is serialized.
             root.SetAttribute("xml", policyXml);
@@ -111,8 +111,8 @@ namespace TinyServer.TCPServer.RequestHandler.OS
                 // The disk id comes from the id attribute of the request root, not from req.uid.
                 // If the root is not named request, the cast gives null and the call throws into
                 // the catch.
-                var userInfo = OSDao.GetRegUSBInfo((xmlDoc.SelectSingleNode("request") as XmlElement).GetAttribute("id"));
-                var ret = userInfo.Tables[0].Rows[0];
+                var usbInfo = OSDao.GetRegUSBInfo((xmlDoc.SelectSingleNode("request") as XmlElement).GetAttribute("id"));
+                var ret = usbInfo.Tables[0].Rows[0];
 
                 string id =  DBHelper.GetString(ret["id"]);
                 string friname = DBHelper.GetString(ret["friname"]);

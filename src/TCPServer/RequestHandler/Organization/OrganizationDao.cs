@@ -18,27 +18,27 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
         {
             // The connection is returned to the pool after the query even when the query fails,
             // because the catch logs the exception.
-            MySqlConnection __mySqlConn = DBCPool.GetInstance().GetConnection();
-            DataSet __dataSet = new DataSet();
+            MySqlConnection conn = DBCPool.GetInstance().GetConnection();
+            DataSet dataSet = new DataSet();
             string strsql = "SELECT * FROM tbl_dept;";
             try
             {
-                using (MySqlCommand mySqlCmd = new MySqlCommand(strsql, __mySqlConn))
+                using (MySqlCommand mySqlCmd = new MySqlCommand(strsql, conn))
                 using (MySqlDataAdapter myData = new MySqlDataAdapter(mySqlCmd))
                 {
                     // If Fill fails, the DataSet has no tables and Tables[0] below throws to the
                     // caller.
-                    myData.Fill(__dataSet);
+                    myData.Fill(dataSet);
                 }
             }
             catch (Exception e)
             {
                 Logger.Log(LOG_LEVEL.ERROR, "GetAllOrganizations", e.Message);
             }
-            DBCPool.GetInstance().ReleaseConnection(__mySqlConn);
+            DBCPool.GetInstance().ReleaseConnection(conn);
 
-            List<OrganizationInfo> policies = new List<OrganizationInfo>();
-            foreach (DataRow row in __dataSet.Tables[0].Rows)
+            List<OrganizationInfo> organizations = new List<OrganizationInfo>();
+            foreach (DataRow row in dataSet.Tables[0].Rows)
             {
                 try
                 {               
@@ -51,13 +51,13 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
                        , parent = DBHelper.GetString(row["parent"])
                        , name = DBHelper.GetString(row["dept_name"])
                     };
-                    policies.Add(info);
+                    organizations.Add(info);
                 }
                 catch
                 {
                 }
             }
-            return policies;
+            return organizations;
         }
     }
 }

@@ -24,11 +24,11 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
             try
             {
                 XmlDocument _xmlDoc = new XmlDocument();
-                var _req = _xmlDoc.CreateElement("OrganizationInfo");
-                _xmlDoc.AppendChild(_req);
+                var _root = _xmlDoc.CreateElement("OrganizationInfo");
+                _xmlDoc.AppendChild(_root);
 
                 var _orgNode = _xmlDoc.CreateElement("Organizations");
-                _req.AppendChild(_orgNode);
+                _root.AppendChild(_orgNode);
 
                 var _orgInfos = OrganizationDao.GetAllOrganizations();
                 foreach (var _org in _orgInfos)
@@ -43,7 +43,7 @@ namespace TinyServer.TCPServer.RequestHandler.Organization
 
 
                 var _termsNode = _xmlDoc.CreateElement("Terminals");
-                _req.AppendChild(_termsNode);
+                _root.AppendChild(_termsNode);
 
                 // The pool is refreshed before the read so the list reflects the database at
                 // request time.

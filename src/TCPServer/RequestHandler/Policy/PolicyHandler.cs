@@ -46,9 +46,9 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
                     bool add = true;
                     if (list != null)
                     {
-                        foreach (Policy p2 in list)
+                        foreach (Policy po in list)
                         {
-                            if (p2.policyID == p.policyID)
+                            if (po.policyID == p.policyID)
                             {
                                 add = false;
                                 break;
@@ -57,12 +57,12 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
                     }
                     if (add)
                     {
-                        XmlElement node2 = doc.CreateElement("Policy");
-                        node2.SetAttribute("policyId", p.policyID.ToString());
-                        node2.SetAttribute("uid", req.uid);
-                        node2.SetAttribute("time", p.time);
-                        node2.SetAttribute("additional", p.additional);
-                        root.AppendChild(node2);
+                        XmlElement node = doc.CreateElement("Policy");
+                        node.SetAttribute("policyId", p.policyID.ToString());
+                        node.SetAttribute("uid", req.uid);
+                        node.SetAttribute("time", p.time);
+                        node.SetAttribute("additional", p.additional);
+                        root.AppendChild(node);
                     }
                 }
             }

@@ -33,20 +33,20 @@ namespace TinyServer.TCPServer.RequestHandler.Web
         public static ResponseInfo WebClassHandler(RequestInfo req)
         {
             ResponseInfo resp = new ResponseInfo();
-            XmlDocument req_doc = new XmlDocument();
-            XmlElement root = req_doc.CreateElement("WebClasses");
-            req_doc.AppendChild(root);
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("WebClasses");
+            doc.AppendChild(root);
             List<WebInfo> webLst = WebClassService.GetInstance().GetAllWebs();
             foreach (WebInfo web in webLst)
             {
-                XmlElement node = req_doc.CreateElement("item");
+                XmlElement node = doc.CreateElement("item");
                 node.SetAttribute("domain", web.domain);
                 node.SetAttribute("type", ((int)web.type).ToString());
                 node.SetAttribute("related", web.related.ToString());
                 root.AppendChild(node);
             }
             resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
-            resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(req_doc.InnerXml));
+            resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
             return resp;
         }
     }
