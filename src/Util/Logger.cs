@@ -33,14 +33,13 @@ namespace TinyServer.Util
             try
             {
                 string content = string.Format("[{0}][TID:{1}]{2}",
-                    Convert.ToDateTime(DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss"),
+                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                     Thread.CurrentThread.ManagedThreadId,
                     log);
 
                 // The access log lives under log\access next to the executable, one file per day,
                 // e.g. 2024-05-01.log.
                 string exeFile = Process.GetCurrentProcess().MainModule.FileName;
-                string exeName = Path.GetFileName(exeFile);
 
                 string dir = Path.GetDirectoryName(exeFile) + "\\log\\access";
                 if (!Directory.Exists(dir))
@@ -65,7 +64,7 @@ namespace TinyServer.Util
             try
             {
                 string content = string.Format("[{0}][TID:{1}][LEV:{2}]{3}",
-                    Convert.ToDateTime(DateTime.Now).ToString("yyyy-MM-dd HH:mm:ss"),
+                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                     Thread.CurrentThread.ManagedThreadId,
                     level,
                     log);

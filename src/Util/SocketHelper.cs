@@ -38,8 +38,8 @@ namespace TinyServer.Util
 
             // onoff is always 1, so this call can only turn keep-alive on.
             Buffer.BlockCopy(BitConverter.GetBytes((uint)1), 0, keepAlive, 0, Marshal.SizeOf(dummy));
-            Buffer.BlockCopy(BitConverter.GetBytes((uint)keepaliveTime), 0, keepAlive, Marshal.SizeOf(dummy), Marshal.SizeOf(dummy));
-            Buffer.BlockCopy(BitConverter.GetBytes((uint)keepaliveInterval), 0, keepAlive, Marshal.SizeOf(dummy) * 2, Marshal.SizeOf(dummy));
+            Buffer.BlockCopy(BitConverter.GetBytes(keepaliveTime), 0, keepAlive, Marshal.SizeOf(dummy), Marshal.SizeOf(dummy));
+            Buffer.BlockCopy(BitConverter.GetBytes(keepaliveInterval), 0, keepAlive, Marshal.SizeOf(dummy) * 2, Marshal.SizeOf(dummy));
 
             // Both times go straight into the native struct, which takes milliseconds.
             socket.IOControl(IOControlCode.KeepAliveValues, keepAlive, null);

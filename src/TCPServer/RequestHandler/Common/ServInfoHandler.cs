@@ -29,7 +29,7 @@ namespace TinyServer.TCPServer.RequestHandler.Common
             doc.AppendChild(root);
             root.SetAttribute("mark", terminal.pcMark.ToString());
             res.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-            res.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            res.error = TSError.TS_ERROR_SUCCESS;
             return res;
         }
 
@@ -44,7 +44,7 @@ namespace TinyServer.TCPServer.RequestHandler.Common
             root.SetAttribute("servversion", Assembly.GetExecutingAssembly().GetName().Version.ToString());
             doc.AppendChild(root);
             info.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-            info.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            info.error = TSError.TS_ERROR_SUCCESS;
             return info;
         }
 
@@ -68,7 +68,7 @@ namespace TinyServer.TCPServer.RequestHandler.Common
                 root.SetAttribute("ukey", hasUkey ? "1" : "0");
                 doc.AppendChild(root);
                 res.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-                res.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+                res.error = TSError.TS_ERROR_SUCCESS;
             }
             return res;
         }
@@ -78,13 +78,13 @@ namespace TinyServer.TCPServer.RequestHandler.Common
             ResponseInfo info = new ResponseInfo();
             DateTime now = DateTime.Now;
             info.stream = new MemoryStream(Encoding.UTF8.GetBytes(now.ToString("yyyy-MM-dd HH:mm:ss")));
-            info.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            info.error = TSError.TS_ERROR_SUCCESS;
             return info;
         }
 
         public static ResponseInfo GetServerVersion(RequestInfo req)
         {
-            return new ResponseInfo { error = ServerCore.PO.TSError.TS_ERROR_SUCCESS, stream = new MemoryStream(Encoding.UTF8.GetBytes(Assembly.GetExecutingAssembly().GetName().Version.ToString())) };
+            return new ResponseInfo { error = TSError.TS_ERROR_SUCCESS, stream = new MemoryStream(Encoding.UTF8.GetBytes(Assembly.GetExecutingAssembly().GetName().Version.ToString())) };
         }
     }
 }

@@ -41,14 +41,14 @@ namespace TinyServer.TCPServer.RequestHandler.Net
             node_type.InnerText = type;
             root.AppendChild(node_type);
             resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-            resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            resp.error = TSError.TS_ERROR_SUCCESS;
             return resp;
         }
 
         public static ResponseInfo GetTOPNetTraffic(RequestInfo req)
         {
             ResponseInfo resp = new ResponseInfo();
-            List<ClientSession> sessions = ClientSessionPool.GetInstance().GetSessions().OrderByDescending<ClientSession, int>(s => (s.totalRecvSize + s.totalSendSize)).ToList<ClientSession>();
+            List<ClientSession> sessions = ClientSessionPool.GetInstance().GetSessions().OrderByDescending(s => (s.totalRecvSize + s.totalSendSize)).ToList();
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("netTrafficDtoes");
             doc.AppendChild(root);
@@ -67,7 +67,7 @@ namespace TinyServer.TCPServer.RequestHandler.Net
                 }
             }
             resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-            resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            resp.error = TSError.TS_ERROR_SUCCESS;
             return resp;
         }
 
@@ -87,7 +87,7 @@ namespace TinyServer.TCPServer.RequestHandler.Net
                 node.SetAttribute("totalUp", session.totalSendSize.ToString());
                 doc.AppendChild(node);
                 resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-                resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+                resp.error = TSError.TS_ERROR_SUCCESS;
             }
             catch
             {
@@ -104,7 +104,7 @@ namespace TinyServer.TCPServer.RequestHandler.Net
             root.SetAttribute("down", NetTraffic.GetInstance().GetRecvPacketSizeIn5Sec().ToString());
             doc.AppendChild(root);
             resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-            resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            resp.error = TSError.TS_ERROR_SUCCESS;
             return resp;
         }
 
@@ -142,7 +142,7 @@ namespace TinyServer.TCPServer.RequestHandler.Net
                 UDPState.sock.SendTo(Encoding.UTF8.GetBytes(doc_resp.InnerXml), cs.remotePoint);
                 UDPState.sock.SendTo(Encoding.UTF8.GetBytes(doc_resp.InnerXml), cs.remotePoint);
                 UDPState.sock.SendTo(Encoding.UTF8.GetBytes(doc_resp.InnerXml), cs.remotePoint);
-                resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+                resp.error = TSError.TS_ERROR_SUCCESS;
             }
             catch
             {

@@ -69,7 +69,7 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
             if ((list != null) || (policyLst != null))
             {
                 resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-                resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+                resp.error = TSError.TS_ERROR_SUCCESS;
             }
             return resp;
         }
@@ -115,7 +115,7 @@ namespace TinyServer.TCPServer.RequestHandler.Policy
                 node.InnerText = addi;
                 root.AppendChild(node);
                 resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
-                resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+                resp.error = TSError.TS_ERROR_SUCCESS;
             }
             catch
             {

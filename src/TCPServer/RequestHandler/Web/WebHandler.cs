@@ -23,10 +23,10 @@ namespace TinyServer.TCPServer.RequestHandler.Web
             {
                 domain = wNode.GetAttribute("domain"),
                 related = int.Parse(wNode.GetAttribute("related")),
-                type = (NSEC.Common.WebType)int.Parse(wNode.GetAttribute("type"))
+                type = (WebType)int.Parse(wNode.GetAttribute("type"))
             };
             WebClassService.GetInstance().Set(wInfo.domain, wInfo);
-            resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            resp.error = TSError.TS_ERROR_SUCCESS;
             return resp;
         }
 
@@ -45,7 +45,7 @@ namespace TinyServer.TCPServer.RequestHandler.Web
                 node.SetAttribute("related", web.related.ToString());
                 root.AppendChild(node);
             }
-            resp.error = ServerCore.PO.TSError.TS_ERROR_SUCCESS;
+            resp.error = TSError.TS_ERROR_SUCCESS;
             resp.stream = new MemoryStream(Encoding.UTF8.GetBytes(doc.InnerXml));
             return resp;
         }

@@ -20,7 +20,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
 
         private static string GetApprovalProcessIDs(string desID)
         {
-            PO.DESBasicPara basic_para = DLPDao.GetDESBasicPara(desID);
+            DESBasicPara basic_para = DLPDao.GetDESBasicPara(desID);
             XmlDocument doc = new XmlDocument();
             // The policy parameter is Base64 of UTF-8 XML; the process attribute is read from
             // dlp/normal/decrypt.

@@ -55,7 +55,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.PO
         /// <summary>
         /// 审批链
         /// </summary>
-        public List<global::TinyServer.PO.DLP.ApprovalLink> lstLinks;
+        public List<ApprovalLink> lstLinks;
     }
 
     class DESBackupFile
