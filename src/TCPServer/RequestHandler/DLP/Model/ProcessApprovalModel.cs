@@ -367,7 +367,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
             {
                 if (link.result == 0)
                 {
-                    decryptApplication.state = 0;
+                    decryptApplication.state = DeApp.STATE_NOT_APPROVAL;
                     break;
                 }
                 if (link.result == ApprovalLink.LINK_STATE_PASS)
@@ -379,7 +379,7 @@ namespace TinyServer.TCPServer.RequestHandler.DLP.Model
             // it was.
             if (passLinkCount == decryptApplication.lstLinks.Count)
             {
-                decryptApplication.state = 1;
+                decryptApplication.state = DeApp.STATE_WAIT_APPROVAL;
             }
 
             DLPDao.UpdateDeAppInfo(decryptApplication);
